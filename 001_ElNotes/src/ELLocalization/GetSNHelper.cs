@@ -1,0 +1,27 @@
+using ElConnectNet;
+using System;
+using System.Runtime.InteropServices;
+
+
+
+namespace ELLocalization
+{
+    public static class GetSNHelper
+    {
+        /// <summary>
+        /// Resolved by the normal DLL search, unlike the relative path used in
+        /// GetElBrailleSNHelper.
+        /// </summary>
+        [DllImport(@"elConnect.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        private static extern System.IntPtr GetSN(string ProductID);
+
+        public static string GetSN_S(string ProductID)
+        {
+            IntPtr ptr = GetSN(ProductID);
+            // Reads a null-terminated UTF-16 string; a null pointer gives null.
+            string ret = System.Runtime.InteropServices.Marshal.PtrToStringUni(ptr);
+
+            return ret;
+        }
+    }
+}
