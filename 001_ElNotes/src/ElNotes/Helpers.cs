@@ -86,7 +86,7 @@ namespace ElNotes
         /// <summary>
         /// Run Collection Enumeration operation with ProgressBarWindow;
         /// </summary>
-        public static object RunLongOperationWithProgressBar(string titleText, OperationDelegate deleg, object parameter)
+        public static object RunLongOperationWithProgressBar(string titleText, OperationDelegate deleg, object parameter = null)
         {
             // The progress window is modal over the main window, so this returns only after it
             // closes.

@@ -124,7 +124,7 @@ namespace ElNotes
                 if (this.Title == n.Title && this.NCategory.Title == n.NCategory.Title && this.NType == n.NType)
                 {
                     // Audio notes match regardless of Body and Data.
-                    if (this.NType == NoteTypes.Txt && this.Body == n.Body)
+                    if (this.NType == NoteTypes.Text && this.Body == n.Body)
                         return true;
                     else if (this.NType == NoteTypes.Audio)
                         return true;

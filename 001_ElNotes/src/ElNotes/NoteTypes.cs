@@ -1,0 +1,11 @@
+namespace ElNotes
+{
+    /// <summary>
+    /// Kept as a byte: DataServiceStubDB narrows the stored type through byte.
+    /// </summary>
+    public enum NoteTypes : byte
+    {
+        Text,
+        Audio
+    }
+}
