@@ -86,10 +86,11 @@ namespace ElNotes
             try
             {
                 // If another copy is already running, it receives this launch's arguments through
-                // SingleInstanceDelegate, and this copy returns without creating a window.
+                // SingleInstanceDelegate, and this copy ends without creating a window.
                 if (!SingleInstanceApplication.ApplicationInstanceManager.CreateSingleInstance(Assembly.GetExecutingAssembly().GetName().Name,
                     SingleInstanceDelegate, null))
                 {
+                    Application.Current.Shutdown(0);
                     return;
                 }
 

@@ -50,11 +50,12 @@ namespace ElNotes
 
         /// <summary>
         /// "-t" at index 1 opens a new text note, "-a" a new voice note with the rest of the
-        /// arguments; nothing happens while a note window is open.
+        /// arguments; nothing happens while a note window is open or before the data is loaded
+        /// (App's first activation comes while the window is shown at start).
         /// </summary>
         public void ApendArgs(string[] args)
         {
-            if (args.Length < 2 || Helpers.GetWindowRef("NoteWin") != null)
+            if (args.Length < 2 || DataContext == null || Helpers.GetWindowRef("NoteWin") != null)
                 return;
             if (args[1] == "-t")
                 MyCommands.NewTextNoteCommand.Execute(null, this);
