@@ -176,7 +176,7 @@ namespace ElNotes
         private static void CopyNotes(IEnumerable<Note> notes, IDataService source, IDataService target, bool skipExisting)
         {
             List<Category> categories = target.GetCategories();
-            List<Note> existing = target.GetNotes();
+            List<Note> existing = skipExisting ? target.GetNotes() : null;
             List<Note> copies = new List<Note>();
             foreach (Note note in notes)
             {
