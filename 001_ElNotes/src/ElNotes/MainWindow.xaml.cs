@@ -363,10 +363,16 @@ namespace ElNotes
 
         /// <summary>
         /// Copies the source's notes into the current store, then the window gets a fresh
-        /// ViewModel, as SettingsWindow does after a store change.
+        /// ViewModel, as SettingsWindow does after a store change. A source that fails
+        /// CheckDBData is refused with the given message.
         /// </summary>
-        void Import(IDataService source)
+        void Import(IDataService source, string cantOpenMessageKey)
         {
+            if (!source.CheckDBData())
+            {
+                MessageBox.Show(LDict.Dict[cantOpenMessageKey]);
+                return;
+            }
             var vm = VM;
             OperationDelegate operation = delegate
             {
@@ -379,29 +385,15 @@ namespace ElNotes
         void ImportFromFolder_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             var dlg = new System.Windows.Forms.FolderBrowserDialog();
-            if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
-                return;
-            var source = new NoteDataService(dlg.SelectedPath);
-            if (!source.CheckDBData())
-            {
-                MessageBox.Show(LDict.Dict["CantOpenDBFolderMessageText"]);
-                return;
-            }
-            Import(source);
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                Import(new NoteDataService(dlg.SelectedPath), "CantOpenDBFolderMessageText");
         }
 
         void ImportFromDB_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             var dlg = new Microsoft.Win32.OpenFileDialog { Filter = "(*.eldb)|*.eldb" };
-            if (dlg.ShowDialog() != true)
-                return;
-            var source = new DataServiceStubDB(dlg.FileName);
-            if (!source.CheckDBData())
-            {
-                MessageBox.Show(LDict.Dict["CantOpenDBFileMessageText"]);
-                return;
-            }
-            Import(source);
+            if (dlg.ShowDialog() == true)
+                Import(new DataServiceStubDB(dlg.FileName), "CantOpenDBFileMessageText");
         }
 
         // Настройки
