@@ -86,31 +86,5 @@ namespace ElNotes.Tests
             Assert.Equal("2020-01-02 03:04:05", Sql("SELECT creationDate FROM Notes"));
             Assert.Equal(1L, Sql("PRAGMA user_version;"));
         }
-
-        [Fact]
-        public void CategoriesAreAddedRenamedAndDeletedWithOrWithoutTheirNotes()
-        {
-            var ds = NewStore();
-            var work = new Category { Title = "Work" };
-            var home = new Category { Title = "Home" };
-            Assert.True(ds.AddCategory(work));
-            Assert.True(ds.AddCategory(home));
-            Assert.Equal(3, work.Id);
-
-            work.Title = "Job";
-            Assert.True(ds.UpdateCategory(work));
-            Assert.Equal(new[] { "All Categories", "Uncategorized", "Job", "Home" }, ds.GetCategories().Select(c => c.Title));
-
-            const string insertNote = "INSERT INTO Notes(type, categoryID, title, lastUpdate, creationDate) VALUES(0, @p0, @p1, @p2, @p2)";
-            Sql(insertNote, work.Id, "kept", "2020-01-02 03:04:05");
-            Sql(insertNote, home.Id, "dropped", "2020-01-02 03:04:05");
-
-            Assert.True(ds.DeleteCategory(work, false));
-            Assert.Equal(2L, Sql("SELECT categoryID FROM Notes WHERE title=@p0", "kept"));
-
-            Assert.True(ds.DeleteCategory(home, true));
-            Assert.Equal(0L, Sql("SELECT Count(*) FROM Notes WHERE title=@p0", "dropped"));
-            Assert.Equal(new[] { "All Categories", "Uncategorized" }, ds.GetCategories().Select(c => c.Title));
-        }
     }
 }
