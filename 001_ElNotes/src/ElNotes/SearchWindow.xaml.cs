@@ -100,10 +100,10 @@ namespace ElNotes
 
 
             string tempSearchStr = this.SearchTB.Text;
-            this.tempSearchString = this.IgnoreCaseCHB.IsChecked.Value == true ? this.SearchTB.Text : this.SearchTB.Text.ToLower();
+            this.tempSearchString = this.IgnoreCaseCHB.IsChecked.Value == true ? this.SearchTB.Text.ToLower() : this.SearchTB.Text;
 
             // строка текста из окна
-            secText = this.IgnoreCaseCHB.IsChecked.Value == true ? this.tempTextBox.Text : this.tempTextBox.Text.ToLower();
+            secText = this.IgnoreCaseCHB.IsChecked.Value == true ? this.tempTextBox.Text.ToLower() : this.tempTextBox.Text;
             // Search starts just past the current selection, so a match found last time is
             // skipped: caret 10 with "abc" selected starts the search at 13. An empty query
             // matches at that start position and selects nothing.

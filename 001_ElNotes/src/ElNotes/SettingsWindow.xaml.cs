@@ -218,7 +218,7 @@ namespace ElNotes
             // Bitrate items carry the localized unit text, so they are rebuilt after a language
             // change; the selection comes back from the saved index.
             BitrateComboBoxItemsFill();
-            switch (oldDBType)
+            switch (currentDBType)
             {
                 case DBType.DBFile:
                     DBType_Text.Text = myLanguageResourceDictionary.Dict["DatabaseFileDBTypesRadioButtonLabelText"];
