@@ -75,6 +75,7 @@ namespace ElNotes.Tests
             NewNote(vm, NoteTypes.Audio, "Call", data: Voice);
 
             Assert.Equal("Call", vm.Notes.Single().Title);
+            Assert.Equal("To do", ds.GetNotes(ds.GetCategories().Single(c => c.Id == 2)).Single().Title);
             AssertShows(new[] { "All Categories (2)", "Uncategorized (1)", "Work (1)" }, vm, ds);
             var reloaded = Reload(ds);
             Note text = reloaded.Model.Notes.Single(n => n.NType == NoteTypes.Text);
@@ -90,11 +91,21 @@ namespace ElNotes.Tests
             Note note = NewNote(vm, NoteTypes.Text, "Old", "old text");
 
             note.Title = "New";
-            note.Body = "new text";
+            note.Body = "Date: new text";
             vm.UpdateNotes(new[] { note });
 
             Note saved = Reload(ds).Model.Notes.Single();
-            Assert.Equal(("New", "new text"), (saved.Title, saved.Body));
+            Assert.Equal(("New", "Date: new text"), (saved.Title, saved.Body));
+        }
+
+        [Fact]
+        public void AnOldFormatFolderNoteIsReadWithItsTextUnchanged()
+        {
+            var ds = NewStore("folder");
+            File.WriteAllText(Path.Combine(folder, "store", "1.txt"), "Category: \nTitle: Old\nDate: 2020-01-02 10:00:00\nType: text\nData: Date: soon");
+
+            Note note = Reload(ds).Model.Notes.Single();
+            Assert.Equal(("Old", "Date: soon", new DateTime(2020, 1, 2, 10, 0, 0)), (note.Title, note.Body, note.CreationDate));
         }
 
         [Theory, InlineData("eldb"), InlineData("folder")]
@@ -167,7 +178,7 @@ namespace ElNotes.Tests
             vm.SelectedCategory = home;
             NewNote(vm, NoteTypes.Text, "dropped", "text");
 
-            work.Title = "Job";
+            Assert.PropertyChanged(work, nameof(Category.DisplayedString), () => work.Title = "Job");
             Assert.True(vm.UpdateCategory(work));
             AssertShows(new[] { "All Categories (2)", "Uncategorized (0)", "Job (1)", "Home (1)" }, vm, ds);
 

@@ -592,14 +592,16 @@ namespace ElNotes.Storage
                         }
 
                         // temprary for capability
-                        if (content.IndexOf("Date: ") != -1)
+                        if (content.IndexOf("Date: ") != -1 && content.IndexOf("Last modified: ") == -1)
                         {
-                            // Old files have one "Date: " line between Title and Type. The match
-                            // is case-sensitive, so it does not hit the lowercase "date: " in
-                            // "Creation date: ". The old date becomes both the last-modified and
-                            // the creation date, and the file is rewritten in the new format once.
+                            // Old files have one "Date: " line between Title and Type and no
+                            // "Last modified: " line; only that first "Date: " is renamed, so the
+                            // note's text keeps its own. The match is case-sensitive, so it does
+                            // not hit the lowercase "date: " in "Creation date: ". The old date
+                            // becomes both the last-modified and the creation date, and the file is
+                            // rewritten in the new format once.
                             string lastUpdate = content.Substring(content.IndexOf("Date: ") + 6, content.IndexOf("Type: ") - content.IndexOf("Date: ") - 6).Trim();
-                            content = content.Replace("Date: ", "Last modified: ");
+                            content = content.Remove(content.IndexOf("Date: "), 6).Insert(content.IndexOf("Date: "), "Last modified: ");
                             content = content.Insert(
                                 content.IndexOf("Type: "), "Creation date: " + lastUpdate + Environment.NewLine);
 
@@ -612,9 +614,9 @@ namespace ElNotes.Storage
                                 content.IndexOf("Category: ") + 10, content.IndexOf("Title: ") - content.IndexOf("Category: ") - 10)
                                    .Trim();
 
-                        // Filtering compares titles. A note with an empty category line matches
-                        // only a category whose title is empty.
-                        if (category != null && catName != category.Title)
+                        // Filtering compares titles. A note with an empty category line belongs
+                        // to "Uncategorized", id 2.
+                        if (category != null && (catName == string.Empty ? category.Id != 2 : catName != category.Title))
                         {
                             continue;
                         }
@@ -748,11 +750,10 @@ namespace ElNotes.Storage
         /// <returns>True - on success. False - on failure.</returns>
         public bool CheckDBData(string path)
         {
-            // The folder and file checks use the given path, but the categories are loaded from
-            // DBPath.
+            // The folder, the file and the categories are all checked at the given path.
             if (Directory.Exists(path) && File.Exists(Path.Combine(path, "categories.txt")))
             {
-                List<Category> cats = this.GetCategories();
+                List<Category> cats = new NoteDataService(path).GetCategories();
                 // Fewer than two categories fails the check, since a valid store always has both
                 // defaults.
                 if (cats != null && cats.Count > 1)
