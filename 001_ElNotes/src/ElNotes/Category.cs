@@ -73,6 +73,8 @@ namespace ElNotes
             {
                 mTitle = value;
                 NotifyPropertyChanged("Title");
+                // The displayed text includes the title too.
+                NotifyPropertyChanged("DisplayedString");
             }
         }
 
