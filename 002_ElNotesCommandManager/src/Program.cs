@@ -61,6 +61,7 @@ namespace ElNotesCommandManager
 
                 // default
                 RunElNotes(new string[1] { "-a" });
+                return;
             }
 
             RunElNotes();

@@ -237,7 +237,7 @@ namespace ELLocalization
             }
             else
             {
-                var currentUICulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                var currentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
                 if (InstalationCulture != null && langs.Any(s => s.Name == InstalationCulture.Name))
                 {
                     CurrentLanguage = InstalationCulture;

@@ -55,7 +55,7 @@ namespace ElNotes
             if (canBlock && (msg == 0xae)) //WM_NCUAHDRAWCAPTION
             {
                 canBlock = false;
-                SetWindowText(Process.GetCurrentProcess().MainWindowHandle, mainWindowTitle);
+                SetWindowText(hwnd, mainWindowTitle);
                 canBlock = true;
                 handled = true;
                 return IntPtr.Zero;
@@ -143,7 +143,7 @@ namespace ElNotes
                     string SNS = ElConnectNet.ElConnect.GetSN_S("ElNotes");
                     // Only the first character of the serial string is checked. An empty string
                     // here would make First() throw, and that exception is caught by the outer
-                    // catch, which ends startup without further handling.
+                    // catch, which shows it and shuts the app down.
                     if (SNS.First() == '1')
                     {
                         mainWindowTitle = "ElNotes";
@@ -276,7 +276,9 @@ namespace ElNotes
             }
             catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message, "Application ERROR", MessageBoxButton.OK, MessageBoxImage.Error);
+                Application.Current.Shutdown(1);
+                return;
             }
             
 

@@ -113,6 +113,10 @@ namespace ElNotes
                 {
                     MessageBox.Show("Cant read Autoload setting!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error); 
                 }
+                finally
+                {
+                    key.Close();
+                }
             return false;
         }
         public void SetAutorunValue(bool autorun)
@@ -243,9 +247,12 @@ namespace ElNotes
                     myLanguageResourceDictionary.CurrentLanguage = (ELLocalization.MyCultureInfo)LangBox.SelectedItem;
                 }
                 // Returning false sets e.Cancel, which keeps the dialog open so the user can
-                // correct the database path.
+                // correct the database path; nothing is saved until the check passes.
                 if (Settings_Saved() == false)
+                {
                     e.Cancel = true;
+                    return;
+                }
                 Properties.Settings.Default.DBPath = DBPath_TB.Text;
                 Properties.Settings.Default.DBType = (int)currentDBType;
                 string speed = Speed_CB.SelectedValue.ToString();

@@ -36,10 +36,11 @@ namespace RegistryAccess
 
         internal static object ReadValue(string subKeyPath, string valueName)
         {
-            RegistryKey key = RegistryHelper.OpenKey(subKeyPath);
-
-            // Null when the key can't be opened; GetValue itself returns null for an absent value.
-            return key == null ? null : key.GetValue(valueName);
+            using (RegistryKey key = RegistryHelper.OpenKey(subKeyPath))
+            {
+                // Null when the key can't be opened; GetValue itself returns null for an absent value.
+                return key == null ? null : key.GetValue(valueName);
+            }
         }
     }
 }
